@@ -1,0 +1,71 @@
+using System;
+using Java.Lang;
+using Java.Net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Symbols.Models;
+using Exception = System.Exception;
+using Uri = System.Uri;
+using Xamarin.Forms;
+
+namespace Symbols.Controls
+{
+    public class CustomWebView : WebView
+    {
+        public CustomWebView()
+        {
+            
+        }
+
+        public void RaiseNavigating(WebNavigatingEventArgs args)
+        {
+            SendNavigating(args);
+        }
+
+        public void RaiseNavigated(WebNavigatedEventArgs args)
+        {
+            SendNavigated(args);
+        }
+        
+        private long configPropertiesUpdated = 0;
+        private string cachedConfigProperties = "";
+
+        public async System.Threading.Tasks.Task<ConfigProperties> FetchProperties()
+        {
+            var cp = "";
+            string v = await EvaluateJavaScriptAsync("window.configProperties");
+            cp = v;
+            Console.WriteLine("window.configProperties = {0}", cp);
+
+            if (string.IsNullOrEmpty(cp) || cp.Equals("null"))
+            {
+                return null;
+            }
+
+            JObject jObject = JObject.Parse(cp);
+            if (!cp.Equals(cachedConfigProperties))
+            {
+                configPropertiesUpdated++;
+            }
+            return ConfigProperties.FromJson(jObject, configPropertiesUpdated);
+        }
+        
+        public async System.Threading.Tasks.Task<MenuConfig> FetchMenu()
+        {
+            var json = "";
+            string v = await EvaluateJavaScriptAsync("window.mobileConfig");
+            json = v;
+            Console.WriteLine("window.mobileConfig = {0}", json);
+
+            if (string.IsNullOrEmpty(json) || json.Equals("null"))
+            {
+                return null;
+            }
+
+            JObject jObject = JObject.Parse(json);
+            MenuConfig mc = new MenuConfig();
+            mc.FromJson(jObject);
+            return mc;
+        }
+    }
+}

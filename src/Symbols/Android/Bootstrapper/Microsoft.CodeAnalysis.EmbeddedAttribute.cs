@@ -1,0 +1,7 @@
+#pragma warning disable
+namespace Microsoft.CodeAnalysis
+{
+    internal sealed class EmbeddedAttribute : global::System.Attribute
+    {
+    }
+}

@@ -1,0 +1,12 @@
+#pragma warning disable 1591
+
+namespace Symbols.Droid {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.ResourceDesigner", "1.0.0.0")]
+    public partial class Resource {
+        static Resource()
+        {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}
+#pragma warning restore 1591
