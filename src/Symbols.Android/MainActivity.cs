@@ -10,6 +10,7 @@ using Android.Widget;
 
 using Symbols;
 using Symbols.Droid;
+using Symbols.Helpers;
 
 using MWBarcodeScanner;
 

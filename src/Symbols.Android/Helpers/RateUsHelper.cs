@@ -1,5 +1,4 @@
 using System;
-using Android.Media;
 using Xamarin.Forms;
 
 namespace Symbols.Helpers

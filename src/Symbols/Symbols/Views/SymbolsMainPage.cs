@@ -13,7 +13,6 @@ using Symbols.Controls;
 using Symbols.Helpers;
 using Symbols.Models;
 using Symbols.Views;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Symbols.Views
