@@ -95,7 +95,7 @@ namespace Xamarin.Forms.Xaml
                 _names[name] = target;
             }
             var inner = ancestors.Append(target).ToList();
-            foreach (XAttribute attribute in element.Attributes().Where(a => a.Name.Namespace == XNamespace.None && !a.Name.LocalName.Contains('.')))
+            foreach (XAttribute attribute in element.Attributes().Where(a => !a.IsNamespaceDeclaration && a.Name.Namespace == XNamespace.None && !a.Name.LocalName.Contains('.')))
             {
                 SetAttribute(target, attribute.Name.LocalName, attribute.Value, inner);
             }

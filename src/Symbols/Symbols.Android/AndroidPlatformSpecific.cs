@@ -28,6 +28,7 @@ using Symbols.Models;
 using Xamarin.Forms;
 using Environment = Android.OS.Environment;
 
+[assembly: Dependency(typeof(AndroidPlatformSpecific))]
 namespace Symbols.Droid
 {
     public class AndroidPlatformSpecific : IPlatformSpecific

@@ -32,6 +32,7 @@ namespace Symbols
         {
             var cachedConfig = ConfigHelper.LoadConfigFromProperties();
             if (cachedConfig != null) {
+                HttpHelper.SetConfig(cachedConfig);
                 var sw = new Stopwatch();
                 sw.Start();
                 var _timer = CreateTimer();
