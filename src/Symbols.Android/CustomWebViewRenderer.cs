@@ -191,6 +191,11 @@ namespace Symbols.Droid
             _navigationResult = WebNavigationResult.Success;
             var e = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, _customWebView.Source, url);
             _customWebView.RaiseNavigating(e);
+            if (e.Cancel)
+            {
+                _cancel = true;
+                view.StopLoading();
+            }
 
             base.OnPageStarted(view, url, favicon);
         }

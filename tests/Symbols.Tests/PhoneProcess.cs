@@ -52,6 +52,16 @@ namespace Symbols.Tests
             }
         }
 
+        // a first start through the onboarding up to the welcome page and its menu
+        public static PhoneProcess AtWelcomePage()
+        {
+            var phone = new PhoneProcess();
+            phone.Send("tap x");
+            phone.Expect("[webview] " + App + "index.html?");
+            phone.Expect("[menu] Welcome|Login");
+            return phone;
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

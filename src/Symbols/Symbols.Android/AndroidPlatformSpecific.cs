@@ -121,6 +121,16 @@ namespace Symbols.Droid
 
         public void CaptureAndSaveScreen()
         {   
+            if (!CheckPermissionWRITE_EXTERNAL_STORAGE())
+            {
+                return;
+            }
+            Android.App.Activity activity = CrossCurrentActivity.Current.Activity;
+            var view = activity.Window.DecorView.RootView;
+            var bitmap = Bitmap.CreateBitmap(view.Width, view.Height, Bitmap.Config.Argb8888);
+            view.Draw(new Canvas(bitmap));
+            Android.Provider.MediaStore.Images.Media.InsertImage(activity.ContentResolver, bitmap, "CollectNWin", "Collect 'N Win screen");
+            Android.Widget.Toast.MakeText(activity, "Saved to your pictures", Android.Widget.ToastLength.Short).Show();
         }
 
         public void RegisterNotifications()

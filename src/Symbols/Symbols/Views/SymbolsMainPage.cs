@@ -382,6 +382,7 @@ namespace Symbols.Views
             _webViewA.EvaluateJavaScriptAsync("window.isWebView = true");
 
             _webViewA.FetchMenu().ContinueWith(MenuFetched);
+            _webViewA.EvaluateJavaScriptAsync("window.badges").ContinueWith(ProcessBadges);
 
             if (args.Url.Contains("#scanner"))
             {
