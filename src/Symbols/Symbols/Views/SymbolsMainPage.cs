@@ -406,7 +406,12 @@ namespace Symbols.Views
                 ChangeHeader(-1);
             }
 
-            _ = HttpHelper.IsAppUrl(args.Url);
+            if (HttpHelper.IsAppUrl(args.Url) && args.Url.Contains("userToken="))
+            {
+                LoginHelper.ProcessLoginResponse(args.Url);
+                OnUserLogin();
+                RateUsHelper.RateUs();
+            }
 
             _isSelfNavigating = false;
         }
