@@ -138,7 +138,7 @@ namespace Symbols.Droid
 
             for (int i = 0; i < permissions.Length; i++) {
                 var permission = permissions[i];
-                if (permission.Contains("CAMERA"))
+                if (permission.Contains("CAMERA") && requestCode == CustomWebViewRenderer.FilechooserResultcode)
                 {
                     CustomWebViewRenderer.ShowChooser(this);
                     return;

@@ -1,0 +1,6 @@
+<html>
+<head><title>Your ticket</title></head>
+<body>
+<p>Ticket received.</p>
+</body>
+</html>
