@@ -71,6 +71,7 @@ namespace Symbols.Droid
         public override bool OnShowFileChooser(Android.Webkit.WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
         {
             Console.WriteLine("OnShowFileChooser");
+            CustomWebViewRenderer.UploadMessage = filePathCallback;
             if (ContextCompat.CheckSelfPermission(_context, Manifest.Permission.Camera) != Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(_context, new string[] { Manifest.Permission.Camera, Manifest.Permission.WriteExternalStorage, Manifest.Permission.ReadExternalStorage }, CustomWebViewRenderer.FilechooserResultcode);
@@ -78,7 +79,6 @@ namespace Symbols.Droid
                 return false;
             }
 
-            CustomWebViewRenderer.UploadMessage = filePathCallback;
             return ShowChooser(_context);
         }
 
