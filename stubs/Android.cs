@@ -296,7 +296,6 @@ namespace Android.Content
         {
             var chooser = new Intent(ActionChooser);
             chooser._extras[ExtraTitle] = title;
-            chooser._extras["android.intent.extra.INTENT"] = target;
             return chooser;
         }
 
@@ -325,18 +324,8 @@ namespace Android.Content
         }
     }
 
-    public interface IDialogInterface
-    {
-    }
-
     public class DialogClickEventArgs : EventArgs
     {
-        internal DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 }
 
@@ -525,18 +514,18 @@ namespace Android.App
         }
     }
 
-    public class AlertDialog : Java.Lang.Object, IDialogInterface
+    public class AlertDialog : Java.Lang.Object
     {
         private string _title;
         private string _message;
-        private readonly List<(string Text, int Which, EventHandler<DialogClickEventArgs> Handler)> _buttons = new List<(string, int, EventHandler<DialogClickEventArgs>)>();
+        private readonly List<(string Text, EventHandler<DialogClickEventArgs> Handler)> _buttons = new List<(string, EventHandler<DialogClickEventArgs>)>();
 
         public void Show()
         {
             Phone.Prompt("[alert] " + _title + ": " + _message, _buttons.Select(b => b.Text), text =>
             {
                 var button = _buttons.First(b => b.Text == text);
-                button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+                button.Handler?.Invoke(this, new DialogClickEventArgs());
             });
         }
 
@@ -567,13 +556,13 @@ namespace Android.App
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                _dialog._buttons.Add((text, -1, handler));
+                _dialog._buttons.Add((text, handler));
                 return this;
             }
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                _dialog._buttons.Add((text, -2, handler));
+                _dialog._buttons.Add((text, handler));
                 return this;
             }
 

@@ -163,32 +163,14 @@ namespace Xamarin.Forms
     {
         public Thickness(double left, double top, double right, double bottom)
         {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
         }
-
-        public double Left { get; }
-        public double Top { get; }
-        public double Right { get; }
-        public double Bottom { get; }
     }
 
     public struct Rectangle
     {
         public Rectangle(double x, double y, double width, double height)
         {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
         }
-
-        public double X { get; }
-        public double Y { get; }
-        public double Width { get; }
-        public double Height { get; }
     }
 
     public struct LayoutOptions
@@ -203,16 +185,13 @@ namespace Xamarin.Forms
 
     public enum Aspect
     {
-        AspectFit,
         AspectFill,
         Fill
     }
 
     public enum TextAlignment
     {
-        Start,
-        Center,
-        End
+        Center
     }
 
     public enum StackOrientation
@@ -223,16 +202,12 @@ namespace Xamarin.Forms
 
     public enum TableIntent
     {
-        Menu,
-        Settings,
-        Form,
-        Data
+        Menu
     }
 
     [Flags]
     public enum AbsoluteLayoutFlags
     {
-        None = 0,
         PositionProportional = 12,
         All = -1
     }
@@ -579,17 +554,13 @@ namespace Xamarin.Forms
 
     public enum WebNavigationEvent
     {
-        Back = 1,
-        Forward,
-        NewPage,
-        Refresh
+        NewPage = 3
     }
 
     public enum WebNavigationResult
     {
         Success = 1,
-        Cancel,
-        Timeout,
+        Timeout = 3,
         Failure
     }
 
