@@ -179,6 +179,10 @@ namespace Xamarin.Forms.Platform.Android
 
         internal void Show()
         {
+            if (!Phone.Tables.Contains(this))
+            {
+                return;
+            }
             Phone.Print("[menu] " + string.Join("|", Rows.Select(r => (string.IsNullOrEmpty(r.Section) ? "" : r.Section + "/")
                 + string.Join(" ", r.Texts.Take(1).Concat(r.Texts.Skip(1).Select(t => "(" + t + ")"))))));
         }
