@@ -22,6 +22,12 @@ namespace Android.Webkit
 
     public interface IWebResourceRequest
     {
+        bool IsForMainFrame { get; }
+    }
+
+    internal class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
+    {
+        public bool IsForMainFrame { get; init; }
     }
 
     public enum ClientError
@@ -55,12 +61,13 @@ namespace Android.Webkit
     {
         private readonly string[] _resources;
 
-        internal PermissionRequest(string[] resources)
+        internal PermissionRequest(string origin, string[] resources)
         {
+            Origin = new Android.Net.Uri(origin);
             _resources = resources;
         }
 
-        internal string[] Granted { get; private set; }
+        public Android.Net.Uri Origin { get; }
 
         public string[] GetResources()
         {
@@ -69,7 +76,12 @@ namespace Android.Webkit
 
         public void Grant(string[] resources)
         {
-            Granted = resources;
+            Phone.Print("[phone] granted " + string.Join(" ", resources));
+        }
+
+        public void Deny()
+        {
+            Phone.Print("[phone] denied " + string.Join(" ", _resources));
         }
     }
 
@@ -227,6 +239,19 @@ namespace Android.Webkit
                             Console.WriteLine("Uncaught {0} in {1}", e.Message, url);
                         }
                     }
+                    // the page's images: a failed one is reported as a load that is not the main frame's
+                    foreach (Match image in Regex.Matches(html, "<img src=\"(.*?)\""))
+                    {
+                        try
+                        {
+                            Fetch(new System.Uri(new System.Uri(url), image.Groups[1].Value).AbsoluteUri);
+                        }
+                        catch (WebException e)
+                        {
+                            Phone.Print("[webview-error] " + image.Groups[1].Value + " " + e.Error);
+                            Phone.Invoke(() => _client.OnReceivedError(this, new WebResourceRequest { IsForMainFrame = false }, new WebResourceError(e.Error)));
+                        }
+                    }
                     lock (this)
                     {
                         _page = page;
@@ -242,7 +267,7 @@ namespace Android.Webkit
                         Url = url;
                     }
                     Phone.Print("[webview-error] " + url + " " + e.Error);
-                    Phone.Invoke(() => _client.OnReceivedError(this, null, new WebResourceError(e.Error)));
+                    Phone.Invoke(() => _client.OnReceivedError(this, new WebResourceRequest { IsForMainFrame = true }, new WebResourceError(e.Error)));
                 }
             }
             Phone.Invoke(() => _client.OnPageFinished(this, url));

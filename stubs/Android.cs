@@ -102,12 +102,16 @@ namespace Java.Net
         public string Name { get; private set; }
         public string Value { get; private set; }
 
+        // one Set-Cookie header: a single cookie whose name=value stands before the first ';' (the rest are its
+        // attributes); a null header throws, an empty one or one without '=' is refused
         public static IList<HttpCookie> Parse(string header)
         {
-            return (header ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Select(c => c.Split('=', 2))
-                .Select(c => new HttpCookie { Name = c[0], Value = c.Length > 1 ? c[1] : "" })
-                .ToList();
+            string[] pair = header.Split(';')[0].Split('=', 2);
+            if (pair.Length < 2 || pair[0].Trim().Length == 0)
+            {
+                throw new ArgumentException("Invalid cookie name-value pair");
+            }
+            return new List<HttpCookie> { new HttpCookie { Name = pair[0].Trim(), Value = pair[1].Trim() } };
         }
     }
 }

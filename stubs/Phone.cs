@@ -38,6 +38,7 @@ namespace Stubs
         internal static readonly List<TableViewModelRenderer> Tables = new List<TableViewModelRenderer>();
         internal static Action<MWResult> Scanner;
         internal static int? Chooser;
+        private static bool _fileChooserOpen;
 
         private static string PermissionsFile => Path.Combine(DataDir, "permissions");
 
@@ -206,13 +207,21 @@ namespace Stubs
             {
                 Scanner(new MWResult { text = argument });
             }
-            else if (verb == "upload" && WebView != null)
+            else if (verb == "upload" && WebView != null && !_fileChooserOpen)
             {
-                WebView.ChromeClient.OnShowFileChooser(WebView, new ValueCallback(uris => Print("[upload] " + uris)), new WebChromeClient.FileChooserParams());
+                // as the web view does, the page's file input opens no other chooser until this one's callback is answered
+                _fileChooserOpen = WebView.ChromeClient.OnShowFileChooser(WebView, new ValueCallback(uris =>
+                {
+                    _fileChooserOpen = false;
+                    if (uris != null)
+                    {
+                        Print("[upload] " + uris);
+                    }
+                }), new WebChromeClient.FileChooserParams());
             }
-            else if (verb == "media" && WebView != null)
+            else if (verb == "media" && WebView?.Url != null)
             {
-                WebView.ChromeClient.OnPermissionRequest(new PermissionRequest(new[] { "android.webkit.resource.VIDEO_CAPTURE" }));
+                WebView.ChromeClient.OnPermissionRequest(new PermissionRequest(new Uri(new Uri(WebView.Url), "/").AbsoluteUri, new[] { "android.webkit.resource.VIDEO_CAPTURE" }));
             }
             else if (verb == "pick" && Chooser != null)
             {

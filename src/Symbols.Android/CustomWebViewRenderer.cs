@@ -135,7 +135,14 @@ namespace Symbols.Droid
             Console.WriteLine("onPermissionRequest");
             _context.RunOnUiThread(() =>
             {
-                request.Grant(request.GetResources());
+                if (new System.Uri(request.Origin.ToString()).GetLeftPart(UriPartial.Authority) == new System.Uri(Symbols.Helpers.HttpHelper.BaseUrl).GetLeftPart(UriPartial.Authority))
+                {
+                    request.Grant(request.GetResources());
+                }
+                else
+                {
+                    request.Deny();
+                }
             });
 
             CustomWebChromeClient.ShowChooser(_context);
@@ -160,6 +167,10 @@ namespace Symbols.Droid
         public override void OnReceivedError(Android.Webkit.WebView view, IWebResourceRequest request, WebResourceError error)
         {
             Console.WriteLine("Error {0}", error.ErrorCode);
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             _navigationResult = WebNavigationResult.Failure;
             if (error.ErrorCode == ClientError.HostLookup)
             {

@@ -186,6 +186,8 @@ namespace Symbols.Droid
                 }
 
                 if (result == null) {
+                    CustomWebViewRenderer.UploadMessage.OnReceiveValue(null);
+                    CustomWebViewRenderer.UploadMessage = null;
                     return;
                 }
 

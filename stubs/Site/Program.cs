@@ -1,4 +1,5 @@
-// Stand-in for the promotion's web site: serves www/ at http://127.0.0.1:PORT/, prints each request and replaces
+// Stand-in for the promotion's web site: serves www/ at http://127.0.0.1:PORT/ (and as another site at
+// http://localhost:PORT/), prints each request and replaces
 // {origin} in the files it serves with its own origin.
 // Usage: dotnet run --project stubs/Site -- PORT
 using System;
@@ -17,6 +18,7 @@ public static class Site
         string origin = "http://127.0.0.1:" + port;
         var listener = new HttpListener();
         listener.Prefixes.Add(origin + "/");
+        listener.Prefixes.Add("http://localhost:" + port + "/");
         listener.Start();
         Console.WriteLine("Serving {0}/", origin);
         Task.Run(() =>

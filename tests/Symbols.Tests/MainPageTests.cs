@@ -85,12 +85,14 @@ namespace Symbols.Tests
         }
 
         [Fact]
-        public void CouponsMenuItemShowsTheCountThePageGives()
+        public void CouponsMenuItemShowsTheCountThePageGivesEvenWithAnImageMissing()
         {
             using var phone = PhoneProcess.AtWelcomePage();
             phone.Send("tap Coupons");
+            phone.Expect("[webview-error] http://www.maker.example/symbols/mobile/images/coupons.png HostLookup");
             phone.Expect("[webview] " + PhoneProcess.App + "coupons.jsp?webview=true&simulator=False");
             phone.Expect("[menu] Welcome|Login|Register|Coupons (3)|Help/Rules");
+            Assert.DoesNotContain(phone.Lines, l => l.Contains("error.html"));
         }
     }
 }

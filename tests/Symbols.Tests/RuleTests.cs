@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using Android.Webkit;
 using Newtonsoft.Json.Linq;
+using Symbols.Droid;
 using Symbols.Helpers;
 using Symbols.Models;
 using Xunit;
@@ -35,6 +37,17 @@ namespace Symbols.Tests
 
             Assert.StartsWith("https://www.maker.example/symbols/mobile/images/navicons/60/menuHead7.png?version=", url);
         }
+
+        [Fact]
+        public void CookieValueIsFoundAmongTheUrlsCookiesAndIsNullWithoutAny()
+        {
+            var platform = new AndroidPlatformSpecific();
+            CookieManager.Instance.SetCookie("https://cookies.example/", "deviceInfo=phone");
+            CookieManager.Instance.SetCookie("https://cookies.example/", "userToken=token-1");
+
+            Assert.Equal("token-1", platform.GetCookieValue("https://cookies.example/app/", "userToken"));
+            Assert.Null(platform.GetCookieValue("https://nocookies.example/", "userToken"));
+        }
     }
 
     public class ConfigRuleTests
@@ -63,6 +76,14 @@ namespace Symbols.Tests
             Assert.Empty(app.InternalUrls);
             Assert.Equal(0, menu.LastUpdated);
             Assert.Empty(menu.Menu);
+        }
+
+        [Fact]
+        public void ResultReadsIntoAPlainModelSkippingNullsAndTakingNumbersWithAFraction()
+        {
+            var result = (LoginResult)BaseResult.FromJson(JObject.Parse("{\"code\": \"0\", \"status\": null, \"username\": \"ann\", \"promotionId\": 7.0}"), new LoginResult());
+
+            Assert.Equal(("0", null, "ann", 7), (result.Code, result.Status, result.Username, result.PromotionId));
         }
 
         [Fact]

@@ -32,7 +32,22 @@ namespace Symbols.Tests
             string did = File.ReadAllText(Path.Combine(phone.Data, "device-id"));
             phone.Expect("[webview] " + PhoneProcess.App + "cards-only.jsp?webview=true&simulator=False&barcode=1234567890&did=" + did + " \"Your ticket\"");
             Assert.DoesNotContain(phone.Lines, l => l.StartsWith("[chooser]"));
-            Assert.Contains(phone.Lines, l => l.StartsWith("[image] ") && l.Contains("/navicons/60/menuHead7.png"));
+            Assert.Single(phone.Lines, l => l.StartsWith("[image] ") && l.Contains("/navicons/60/menuHead7.png"));
+        }
+
+        [Fact]
+        public void PageWithoutScannerSettingsOpensNoScanner()
+        {
+            string data = Directory.CreateTempSubdirectory("phone-").FullName;
+            File.WriteAllText(Path.Combine(data, "permissions"), "android.permission.CAMERA Allow\n");
+            using var phone = new PhoneProcess(data: data);
+            phone.Send("tap x");
+            phone.Expect("[menu] Welcome|Login");
+            phone.Send("click index.html#scanner");
+            phone.Expect("[webview] " + PhoneProcess.App + "index.html#scanner");
+            phone.Send("click scan.jsp#scanner");
+            phone.Expect("[scanner] open");
+            Assert.Single(phone.Lines, l => l == "[scanner] open");
         }
 
         [Fact]

@@ -27,17 +27,25 @@ namespace Symbols.Tests
             phone.Send("upload");
             phone.Expect("[chooser] Image Chooser");
             phone.Send("pick cancel");
+            phone.Send("upload");
+            phone.Expect("[chooser] Image Chooser");
             phone.Send("tap Login");
             phone.Expect("[webview] " + PhoneProcess.App + "login.jsp");
             Assert.Equal(2, phone.Lines.Count(l => l.StartsWith("[upload]")));
         }
 
         [Fact]
-        public void PageAskingForTheCameraOpensTheChooser()
+        public void PageAskingForTheCameraOpensTheChooserAndOnlyTheAppsSiteGetsIt()
         {
             using var phone = PhoneProcess.AtWelcomePage();
             phone.Send("media");
             phone.Expect("[chooser] Image Chooser");
+            phone.Expect("[phone] granted android.webkit.resource.VIDEO_CAPTURE");
+            string partner = PhoneProcess.Origin.Replace("127.0.0.1", "localhost") + "/partner/offer.html";
+            phone.Send("click " + partner + "#webview");
+            phone.Expect("[webview] " + partner + "? \"Partner offer\"");
+            phone.Send("media");
+            phone.Expect("[phone] denied android.webkit.resource.VIDEO_CAPTURE");
         }
     }
 }

@@ -46,6 +46,7 @@ namespace Symbols.Controls
             if (!cp.Equals(cachedConfigProperties))
             {
                 configPropertiesUpdated++;
+                cachedConfigProperties = cp;
             }
             return ConfigProperties.FromJson(jObject, configPropertiesUpdated);
         }

@@ -17,7 +17,7 @@ namespace Symbols.Models
         public static Object FromJson(JToken jToken, Object target)
         {
             Type type = target.GetType();
-            Type typeDef = type.GetGenericTypeDefinition();
+            Type typeDef = type.IsGenericType ? type.GetGenericTypeDefinition() : null;
             if (typeDef == typeof(List<>))
             {
                 Type targetType = type.GenericTypeArguments[0];
@@ -70,7 +70,11 @@ namespace Symbols.Models
                         {
                             p.SetValue(target, (bool) jValue);
                         }
-                        else
+                        else if (jType == JTokenType.Float || jType == JTokenType.Array)
+                        {
+                            p.SetValue(target, jValue.ToObject(pType));
+                        }
+                        else if (jType != JTokenType.Null)
                         {
                             throw new ApplicationException("JTokenType not support: " + jType.ToString());
                         }

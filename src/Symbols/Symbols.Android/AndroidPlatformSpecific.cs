@@ -115,7 +115,7 @@ namespace Symbols.Droid
         public string GetCookieValue(string url, string name)
         {
             var cookieString = Android.Webkit.CookieManager.Instance.GetCookie(url);
-            var cookies = HttpCookie.Parse(cookieString);
+            var cookies = (cookieString ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).SelectMany(HttpCookie.Parse);
             return cookies.Where(cookie => cookie.Name.Equals(name)).Select(cookie => cookie.Value).FirstOrDefault();
         }
 

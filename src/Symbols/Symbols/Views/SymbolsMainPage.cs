@@ -381,7 +381,7 @@ namespace Symbols.Views
 
             _webViewA.EvaluateJavaScriptAsync("window.isWebView = true");
 
-            _webViewA.FetchMenu().ContinueWith(MenuFetched);
+            _webViewA.FetchMenu().ContinueWith(MenuFetched, TaskScheduler.FromCurrentSynchronizationContext());
             _webViewA.EvaluateJavaScriptAsync("window.badges").ContinueWith(ProcessBadges);
 
             if (args.Url.Contains("#scanner"))
@@ -551,7 +551,7 @@ namespace Symbols.Views
         readonly Timer _onResumeTimer;
         private void LoadScanner()
         {
-            if (!_platformSpecific.RequestCameraPermission())
+            if ((_configProperties == null) || !_platformSpecific.RequestCameraPermission())
             {
                 return;
             }
