@@ -151,6 +151,8 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Lollipop = 21,
+        M = 23,
+        O = 26,
         Q = 29
     }
 

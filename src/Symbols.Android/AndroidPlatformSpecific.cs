@@ -80,7 +80,7 @@ namespace Symbols.Droid
         {
             var androidContext = (Android.App.Activity)Xamarin.Forms.Forms.Context;
 
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 Console.Out.WriteLine("RequestCameraPermission not supported in SDK version {0}", Build.VERSION.SdkInt);
                 return true;
@@ -152,7 +152,7 @@ namespace Symbols.Droid
         {
             Android.App.Activity activity = CrossCurrentActivity.Current.Activity;
 
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return true;
             }

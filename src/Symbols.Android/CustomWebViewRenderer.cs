@@ -88,7 +88,7 @@ namespace Symbols.Droid
                 // Determine Uri of camera image to save. (When you want to use camera, you need the uri of a file that it is saved to)
                 var fileName = "CollectionNWinImage";
                 Android.Net.Uri imageUri;
-                if ((int)Build.VERSION.SdkInt < 29)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
                 {
                     var path = activity.GetExternalFilesDir(Environment.DirectoryPictures);
                     var file = Java.IO.File.CreateTempFile(fileName, "", path);

@@ -38,7 +38,7 @@ namespace Symbols.Droid
 
         protected override void OnCreate(Bundle bundle)
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var statusBarHeightField = typeof(FormsAppCompatActivity).GetField("statusBarHeight", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 if (statusBarHeightField == null)
@@ -56,7 +56,7 @@ namespace Symbols.Droid
 
 
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.SetStatusBarColor(Symbols.Views.SymbolsMainPage.BACKGROUND_COLOR_DARKER.ToAndroid());
             }
@@ -75,7 +75,7 @@ namespace Symbols.Droid
 
         void CreateNotificationChannel()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 // Notification channels are new in API 26 (and not a part of the
                 // support library). There is no need to create a notification

@@ -32,9 +32,7 @@ namespace Symbols.Controls
 
         public async System.Threading.Tasks.Task<ConfigProperties> FetchProperties()
         {
-            var cp = "";
-            string v = await EvaluateJavaScriptAsync("window.configProperties");
-            cp = v;
+            string cp = await EvaluateJavaScriptAsync("window.configProperties");
             Console.WriteLine("window.configProperties = {0}", cp);
 
             if (string.IsNullOrEmpty(cp) || cp.Equals("null"))
@@ -53,9 +51,7 @@ namespace Symbols.Controls
         
         public async System.Threading.Tasks.Task<MenuConfig> FetchMenu()
         {
-            var json = "";
-            string v = await EvaluateJavaScriptAsync("window.mobileConfig");
-            json = v;
+            string json = await EvaluateJavaScriptAsync("window.mobileConfig");
             Console.WriteLine("window.mobileConfig = {0}", json);
 
             if (string.IsNullOrEmpty(json) || json.Equals("null"))

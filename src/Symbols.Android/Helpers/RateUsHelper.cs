@@ -58,8 +58,7 @@ namespace Symbols.Helpers
             if (result.Equals("Rate Us"))
             {
                 // go to app page in store
-                string marketUrl = "";
-                marketUrl = "https://play.google.com/store/apps/details?id=YOUR_APP_ID";
+                string marketUrl = "https://play.google.com/store/apps/details?id=YOUR_APP_ID";
 
                 Device.OpenUri(new Uri(marketUrl));
             }

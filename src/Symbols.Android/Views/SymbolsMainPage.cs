@@ -572,7 +572,7 @@ namespace Symbols.Views
                 _scannerTimer.Enabled = false;
                 return;
             }
-            string barcode = (result.text).ToString();
+            string barcode = result.text;
 
             Console.WriteLine("Scanner result: {0}", barcode);
 
