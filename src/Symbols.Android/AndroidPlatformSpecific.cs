@@ -96,14 +96,14 @@ namespace Symbols.Droid
 
             if (ActivityCompat.ShouldShowRequestPermissionRationale(androidContext, Manifest.Permission.Camera))
             {
-                var constraintLayout = new Android.App.AlertDialog.Builder(androidContext);
-                constraintLayout.SetMessage("Camera permission is needed in order to start the scanner.");
-                constraintLayout.SetTitle("Camera permission");
-                constraintLayout.SetPositiveButton("OK", (senderAlert, args) =>
+                var alert_builder = new Android.App.AlertDialog.Builder(androidContext);
+                alert_builder.SetMessage("Camera permission is needed in order to start the scanner.");
+                alert_builder.SetTitle("Camera permission");
+                alert_builder.SetPositiveButton("OK", (senderAlert, args) =>
                 {
                     ActivityCompat.RequestPermissions(androidContext, permissions, 123);
                 });
-                constraintLayout.Show();
+                alert_builder.Show();
                 return false;
             }
 

@@ -16,7 +16,7 @@ namespace Symbols.Models
         {
             ConfigProperties cp = new ConfigProperties();
             cp.PROMOTION_ID = (int) jToken["PROMOTION_ID"];
-            cp.BARCODE_FORMATS = ToStringArrray(jToken, "BARCODE_FORMATS");
+            cp.BARCODE_FORMATS = ToStringArray(jToken, "BARCODE_FORMATS");
             cp.BARCODE_LENGTH = (int) jToken["BARCODE_LENGTH"];
             cp.SCANNER_ANDROID_KEY = (string) jToken["SCANNER_ANDROID_KEY"];
             cp.SCANNER_IOS_KEY = (string) jToken["SCANNER_IOS_KEY"];
@@ -26,7 +26,7 @@ namespace Symbols.Models
             return cp;
         }
 
-        public static string[] ToStringArrray(JToken jToken, string key)
+        public static string[] ToStringArray(JToken jToken, string key)
         {
             JArray jArray = (JArray) jToken[key];
             string[] values = new string[jArray.Count];

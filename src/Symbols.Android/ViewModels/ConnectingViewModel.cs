@@ -120,8 +120,8 @@ namespace Symbols.ViewModels
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                SymbolsMainPage newTab = new SymbolsMainPage();
-                Application.Current.MainPage = newTab;
+                SymbolsMainPage mainPage = new SymbolsMainPage();
+                Application.Current.MainPage = mainPage;
                 ConfigHelper.SaveConfigToProperties(appConfig);
             });
         }

@@ -28,14 +28,14 @@ namespace Symbols.Views
         private ContentPage CreatePage(Thickness padding, string image)
         {
 
-            var header = new Image()
+            var closeImage = new Image()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Scale = 1,
                 Source = ImageSource.FromFile("x")
             };
-            header.GestureRecognizers.Add(new TapGestureRecognizer(OnCloseTap));
+            closeImage.GestureRecognizers.Add(new TapGestureRecognizer(OnCloseTap));
 
             var layout = new AbsoluteLayout
             {
@@ -50,8 +50,8 @@ namespace Symbols.Views
                 Aspect = Aspect.Fill
             }, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
-            // set the header in the top-right corner
-            layout.Children.Add(header,
+            // set the close image in the top-right corner
+            layout.Children.Add(closeImage,
                                 new Rectangle(0.99, 0.01, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize),
                                 AbsoluteLayoutFlags.PositionProportional);
             var page = new ContentPage()

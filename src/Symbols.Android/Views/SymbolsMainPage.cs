@@ -357,10 +357,10 @@ namespace Symbols.Views
 
             if (HttpHelper.IsAppUrl(args.Url) && (!args.Url.ToLower().Contains("webview=true")))
             {
-                foreach (var m in itemsById.Keys)
+                foreach (var id in itemsById.Keys)
                 {
-                    ViewCell p = itemsById[m];
-                    SymbolsMenuItem menuItem = (SymbolsMenuItem)p.BindingContext;
+                    ViewCell cell = itemsById[id];
+                    SymbolsMenuItem menuItem = (SymbolsMenuItem)cell.BindingContext;
                     Console.WriteLine("Compare {0} {1}", args.Url, menuItem.Url);
                     if ((args.Url.Contains(menuItem.Url)))
                     {
@@ -453,18 +453,18 @@ namespace Symbols.Views
 
         private void MenuFetched(Task<MenuConfig> t)
         {
-            MenuConfig nmenuConfig = t.Result;
-            if (nmenuConfig == null)
+            MenuConfig newMenuConfig = t.Result;
+            if (newMenuConfig == null)
             {
                 return;
             }
 
-            if ((menuConfig != null) && (nmenuConfig.LastUpdated <= menuConfig.LastUpdated))
+            if ((menuConfig != null) && (newMenuConfig.LastUpdated <= menuConfig.LastUpdated))
             {
                 return;
             }
 
-            menuConfig = nmenuConfig;
+            menuConfig = newMenuConfig;
 
             LoggedInRoot = CreateTableRoot(menuConfig.Menu, true);
             LoggedOutRoot = CreateTableRoot(menuConfig.Menu, false);
